@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using Windows.Devices.Enumeration;
+
+namespace WinFormBle
+{
+    public class DeviceScan
+    {
+        /// <summary>
+        /// Guarded by lock (this) in the watcher handlers, which run on Windows Runtime threads.
+        /// </summary>
+        private List<DeviceInformation> KnownDevices = new List<DeviceInformation>();
+        public DeviceWatcher deviceWatcher;
+
+        protected virtual void OnDeviceListChanged(DeviceListChangedEventArgs e)
+        {
+            EventHandler<DeviceListChangedEventArgs> handler = DeviceListChanged;
+
+            if (handler != null)
+            {
+                handler(this, e);
+            }
+        }
+
+        public event EventHandler<DeviceListChangedEventArgs> DeviceListChanged;
+
+
+        // Starting BLE device scanning
+        public void StartBleDeviceWatcher()
+        {
+            // Additional properties we would like about the device.
+            string[] requestedProperties = { "System.Devices.Aep.DeviceAddress", "System.Devices.Aep.IsConnected", "System.Devices.Aep.Bluetooth.Le.IsConnectable" };
+
+            // BLE Protocol ID:
+            string aqsAllBluetoothLEDevices = "(System.Devices.Aep.ProtocolId:=\"{bb7bb05e-5972-42b5-94fc-76eaa7084d49}\")";
+
+            // Create Device Watcher class
+            this.deviceWatcher = DeviceInformation.CreateWatcher(
+                    aqsAllBluetoothLEDevices,
+                    requestedProperties,
+                    DeviceInformationKind.AssociationEndpoint);
+
+            // Handlers are attached before Start so no Added event is missed; each call creates a
+            // new watcher and attaches them again.
+            this.deviceWatcher.Added += DeviceWatcher_Added;
+            this.deviceWatcher.Updated += DeviceWatcher_Updated;
+            this.deviceWatcher.Removed += DeviceWatcher_Removed;
+
+            // Cleared before Start so devices from an earlier scan are not carried over.
+            this.KnownDevices.Clear();
+            this.deviceWatcher.Start();
+        }
+
+        /// <summary>
+        /// Linear search by Id; returns null when the device is not in the list.
+        /// </summary>
+        private DeviceInformation FindBluetoothLEDeviceDisplay(string id)
+        {
+            foreach (DeviceInformation bleDeviceDisplay in this.KnownDevices)
+            {
+                if (bleDeviceDisplay.Id == id)
+                {
+                    return bleDeviceDisplay;
+                }
+            }
+
+            return null;
+        }
+
+
+        private void DeviceWatcher_Added(DeviceWatcher sender, DeviceInformation deviceInfo)
+        {
+            lock (this)
+            {
+                // Events from a previous watcher are ignored once a new one replaces it.
+                if (sender == this.deviceWatcher)
+                {
+                    // Unnamed devices and duplicate Ids are skipped, yet the list event still
+                    // fires.
+                    if (FindBluetoothLEDeviceDisplay(deviceInfo.Id) == null && deviceInfo.Name != string.Empty)
+                    {
+                        // Add the new element to the end of the list of devices.
+                        KnownDevices.Add(deviceInfo);
+                    }
+
+                    // A copy is passed so handlers cannot change the list under the lock.
+                    DeviceListChangedEventArgs args = new DeviceListChangedEventArgs();
+
+                    foreach (DeviceInformation device in this.KnownDevices)
+                    {
+                        args.KnownDevices.Add(device);
+                    }
+                    OnDeviceListChanged(args);
+                }
+            }
+        }
+
+        private void DeviceWatcher_Updated(DeviceWatcher sender, DeviceInformationUpdate deviceInfoUpdate)
+        {
+            lock (this)
+            {
+                if (sender == this.deviceWatcher)
+                {
+                    DeviceInformation bleDeviceDisplay = FindBluetoothLEDeviceDisplay(deviceInfoUpdate.Id);
+
+                    // An update for a known device changes it in place and raises no event.
+                    if (bleDeviceDisplay != null)
+                    {
+                        // Update the existing Bluetooth device in the list.
+                        bleDeviceDisplay.Update(deviceInfoUpdate);
+                    }
+                    else
+                    {
+                        // An update for an unknown device leaves the list unchanged but still
+                        // reports it.
+                        DeviceListChangedEventArgs args = new DeviceListChangedEventArgs();
+
+                        foreach (DeviceInformation device in this.KnownDevices)
+                        {
+                            args.KnownDevices.Add(device);
+                        }
+                        OnDeviceListChanged(args);
+                    }
+                }
+            }
+        }
+
+        private void DeviceWatcher_Removed(DeviceWatcher sender, DeviceInformationUpdate deviceInfoUpdate)
+        {
+            lock (this)
+            {
+                Console.WriteLine(string.Format("Removed {0}{1}", deviceInfoUpdate.Id, ""));
+
+                if (sender == this.deviceWatcher)
+                {
+                    DeviceInformation bleDeviceDisplay = FindBluetoothLEDeviceDisplay(deviceInfoUpdate.Id);
+
+                    // A removal of an unknown Id still raises the list event.
+                    if (bleDeviceDisplay != null)
+                    {
+                        // Remove the existing Bluetooth device from the list.
+                        KnownDevices.Remove(bleDeviceDisplay);
+                    }
+
+                    DeviceListChangedEventArgs args = new DeviceListChangedEventArgs();
+
+                    foreach (DeviceInformation device in this.KnownDevices)
+                    {
+                        args.KnownDevices.Add(device);
+                    }
+                    OnDeviceListChanged(args);
+                }
+            }
+        }
+    }
+}

@@ -51,6 +51,17 @@ namespace WinFormBle
             this.deviceWatcher.Start();
         }
 
+        // Stopping BLE device scanning
+        public void StopBleDeviceWatcher()
+        {
+            this.deviceWatcher.Added -= DeviceWatcher_Added;
+            this.deviceWatcher.Updated -= DeviceWatcher_Updated;
+            this.deviceWatcher.Removed -= DeviceWatcher_Removed;
+
+            this.deviceWatcher.Stop();
+            this.deviceWatcher = null;
+        }
+
         /// <summary>
         /// Linear search by Id; returns null when the device is not in the list.
         /// </summary>

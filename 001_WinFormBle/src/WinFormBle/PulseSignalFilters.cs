@@ -39,10 +39,9 @@ namespace WinFormBle
                 freqLowPass = cutoffLower;
 
             double phi;
-            // phi is the squared ratio of the cosines at the band sum and difference, here
-            // cos(π·8.3/300)/cos(π·7.7/300), squared.
+            // phi is the ratio of the cosines at the band sum and difference, here
+            // cos(π·8.3/300)/cos(π·7.7/300); only d2 takes its square.
             phi = (Math.Cos(Math.PI * (freqHighPass + freqLowPass) / sampleRate) / Math.Cos(Math.PI * (freqHighPass - freqLowPass) / sampleRate));
-            phi *= phi;
 
             // betaTan is tan(π·(8 − 0.3)/300), about 0.081, so beta is about 0.0065.
             double
@@ -69,7 +68,7 @@ namespace WinFormBle
 
                 A[k] = beta / Dem;
                 d1[k] = 4d * phi * (1.0 + betaTan * Sin45) / Dem;
-                d2[k] = 2d * (beta - 2 * phi - 1.0) / Dem;
+                d2[k] = 2d * (beta - 2 * phi * phi - 1.0) / Dem;
                 d3[k] = 4d * phi * (1.0 - betaTan * Sin45) / Dem;
                 d4[k] = -(beta - 2d * betaTan * Sin45 + 1.0) / Dem;
             }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Timers;
 
 using Windows.Devices.Enumeration;
-using Windows.UI.Core;
 
 namespace WinFormBle
 {
@@ -355,7 +354,7 @@ namespace WinFormBle
         //Raised when there an event triggered by the Device
         private void OnSolreNorDeviceNotify(Object sender, NotifyEventArgs e)
         {
-            DeviceNotifyType = e.Type;
+            DeviceNotifyType = (NotifyType)e.Type;
             DeviceNotifyMessage = e.Message;
 
             // Only error notifications change the driver state; other messages are just stored and
@@ -439,6 +438,7 @@ namespace WinFormBle
         public async Task<bool> FindAndConnectSensor()
         {
             bool result = false;
+            KnownSensors.Clear();
             this.DeviceScan.StartBleDeviceWatcher();
 
             scanTimer.Start();

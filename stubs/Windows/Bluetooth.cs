@@ -53,7 +53,7 @@ namespace Windows.Devices.Bluetooth
 
         public void Dispose()
         {
-            StopStream();
+            SetNotifications(null, false);
             ConnectionStatus = BluetoothConnectionStatus.Disconnected;
         }
 

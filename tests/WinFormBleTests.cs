@@ -12,8 +12,9 @@ namespace Tests
     {
         private const string SensorAddress = "c1:22:33:44:55:66";
 
-        // An unnamed device, a device of another name, and a sensor sending two ECG packets
-        // (samples 1, -1, 256, -256, 32767, -32768, 0, 2, then 3 to 10), an RR packet and a gauge packet.
+        // An unnamed device, a device of another name, a sensor sending two ECG packets
+        // (samples 1, -1, 256, -256, 32767, -32768, 0, 2, then 3 to 10), an RR packet and a gauge packet,
+        // and a sensor whose name arrives in an update.
         private static void DevicesInRange()
         {
             string path = Path.GetTempFileName();
@@ -24,6 +25,8 @@ namespace Tests
                 "",
                 "e7:aa:bb:cc:dd:ee;Kitchen Speaker;",
                 SensorAddress + ";PUULSE_0001;810100FFFF000100FFFF7F008000000200 8103000400050006000700080009000A00 F020034B02 884D",
+                "b0:22:33:44:55:77;;",
+                "b0:22:33:44:55:77;PUULSE_0002;",
             });
             Environment.SetEnvironmentVariable("BLE_DEVICES", path);
         }
@@ -59,6 +62,10 @@ namespace Tests
             int value = 0;
 
             SolreNorDriver.FindAndConnectDevice(SensorAddress, true, ref value);
+            Assert.Equal(1, value);
+            SolreNorDriver.DisconnectDevice();
+
+            SolreNorDriver.FindAndConnectDevice("b0:22:33:44:55:77", true, ref value);
             Assert.Equal(1, value);
             SolreNorDriver.DisconnectDevice();
 

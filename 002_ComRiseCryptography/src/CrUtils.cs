@@ -95,7 +95,10 @@ namespace Com.Rise.Cryptography
 			CryptoStream cs = new CryptoStream(ms, icr, CryptoStreamMode.Read);
 			byte[] PlainText = new Byte[CryptText.Length];
 
-			int count = cs.Read(PlainText, 0, PlainText.Length);
+			// Read may return fewer bytes than asked for, so it is called until the stream ends.
+			int count = 0, read;
+			while ((read = cs.Read(PlainText, count, PlainText.Length - count)) > 0)
+				count += read;
 			ms.Close();
 			cs.Close();
 

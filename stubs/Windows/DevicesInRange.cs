@@ -1,8 +1,9 @@
 // Stand-in for the radio: the BLE devices in range, read from the text file that the environment
 // variable BLE_DEVICES names (none in range without it). One device a line, "address;name;packets":
 // the address (such as c1:22:33:44:55:66), a name that may be empty, and the notifications the device
-// sends once it is told to stream, each packet in hex, packets separated by spaces. Blank lines and
-// lines starting with # are skipped.
+// sends once it is told to stream, each packet in hex, packets separated by spaces. A later line for
+// the same address gives the name the radio hears next; its packets are unused. Blank lines and lines
+// starting with # are skipped.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,5 @@
 // Stand-in for the Windows Runtime's Windows.Devices.Enumeration: a watcher that reports the devices
-// that DevicesInRange lists.
+// that DevicesInRange lists, and a later line for a device already reported as an update of its name.
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Windows.Foundation;
@@ -37,6 +37,11 @@ namespace Windows.Devices.Enumeration
             {
                 properties[property.Key] = property.Value;
             }
+            object name;
+            if (updateInfo.Properties.TryGetValue("System.ItemNameDisplay", out name))
+            {
+                Name = (string)name;
+            }
         }
 
         public static DeviceWatcher CreateWatcher(string aqsFilter, IEnumerable<string> additionalProperties, DeviceInformationKind kind)
@@ -47,6 +52,12 @@ namespace Windows.Devices.Enumeration
 
     public class DeviceInformationUpdate
     {
+        internal DeviceInformationUpdate(DeviceInRange device)
+        {
+            Id = device.Id;
+            Properties = new Dictionary<string, object> { { "System.ItemNameDisplay", device.Name } };
+        }
+
         public string Id { get; private set; }
 
         public IReadOnlyDictionary<string, object> Properties { get; private set; }
@@ -57,18 +68,20 @@ namespace Windows.Devices.Enumeration
         private volatile bool stopped;
 
         public event TypedEventHandler<DeviceWatcher, DeviceInformation> Added;
-#pragma warning disable 0067 // devices in range do not change while a watcher runs
         public event TypedEventHandler<DeviceWatcher, DeviceInformationUpdate> Updated;
+#pragma warning disable 0067 // devices in range do not leave while a watcher runs
         public event TypedEventHandler<DeviceWatcher, DeviceInformationUpdate> Removed;
 #pragma warning restore 0067
 
         /// <summary>
         /// Reports each device in range in file order on a pool thread after Start returns, one
-        /// every 50 ms, as a radio hears their advertisements one after another.
+        /// every 50 ms, as a radio hears their advertisements one after another. A line for a device
+        /// already reported is reported as an update that gives its name.
         /// </summary>
         public void Start()
         {
             List<DeviceInRange> devices = DevicesInRange.Read();
+            HashSet<string> reported = new HashSet<string>();
 
             Task.Run(async () =>
             {
@@ -79,7 +92,14 @@ namespace Windows.Devices.Enumeration
                     {
                         return;
                     }
-                    Added?.Invoke(this, new DeviceInformation(device));
+                    if (reported.Add(device.Id))
+                    {
+                        Added?.Invoke(this, new DeviceInformation(device));
+                    }
+                    else
+                    {
+                        Updated?.Invoke(this, new DeviceInformationUpdate(device));
+                    }
                 }
             });
         }

@@ -10,6 +10,10 @@ namespace WinFormBle
         /// Guarded by lock (this) in the watcher handlers, which run on Windows Runtime threads.
         /// </summary>
         private List<DeviceInformation> KnownDevices = new List<DeviceInformation>();
+        /// <summary>
+        /// Devices reported without a name, kept until an update gives them one; same lock.
+        /// </summary>
+        private List<DeviceInformation> UnknownDevices = new List<DeviceInformation>();
         public DeviceWatcher deviceWatcher;
 
         protected virtual void OnDeviceListChanged(DeviceListChangedEventArgs e)
@@ -28,6 +32,12 @@ namespace WinFormBle
         // Starting BLE device scanning
         public void StartBleDeviceWatcher()
         {
+            // A watcher from an earlier call is stopped so it does not go on scanning.
+            if (this.deviceWatcher != null)
+            {
+                StopBleDeviceWatcher();
+            }
+
             // Additional properties we would like about the device.
             string[] requestedProperties = { "System.Devices.Aep.DeviceAddress", "System.Devices.Aep.IsConnected", "System.Devices.Aep.Bluetooth.Le.IsConnectable" };
 
@@ -40,14 +50,17 @@ namespace WinFormBle
                     requestedProperties,
                     DeviceInformationKind.AssociationEndpoint);
 
-            // Handlers are attached before Start so no Added event is missed; each call creates a
-            // new watcher and attaches them again.
+            // Handlers are attached before Start so no Added event is missed.
             this.deviceWatcher.Added += DeviceWatcher_Added;
             this.deviceWatcher.Updated += DeviceWatcher_Updated;
             this.deviceWatcher.Removed += DeviceWatcher_Removed;
 
             // Cleared before Start so devices from an earlier scan are not carried over.
-            this.KnownDevices.Clear();
+            lock (this)
+            {
+                this.KnownDevices.Clear();
+                this.UnknownDevices.Clear();
+            }
             this.deviceWatcher.Start();
         }
 
@@ -86,12 +99,16 @@ namespace WinFormBle
                 // Events from a previous watcher are ignored once a new one replaces it.
                 if (sender == this.deviceWatcher)
                 {
-                    // Unnamed devices and duplicate Ids are skipped, yet the list event still
-                    // fires.
+                    // Unnamed devices wait in UnknownDevices and duplicate Ids are skipped, yet the
+                    // list event still fires.
                     if (FindBluetoothLEDeviceDisplay(deviceInfo.Id) == null && deviceInfo.Name != string.Empty)
                     {
                         // Add the new element to the end of the list of devices.
                         KnownDevices.Add(deviceInfo);
+                    }
+                    else if (deviceInfo.Name == string.Empty)
+                    {
+                        UnknownDevices.Add(deviceInfo);
                     }
 
                     // A copy is passed so handlers cannot change the list under the lock.
@@ -122,8 +139,19 @@ namespace WinFormBle
                     }
                     else
                     {
-                        // An update for an unknown device leaves the list unchanged but still
-                        // reports it.
+                        // An update that names an unnamed device adds it to the list; any update
+                        // for a device not in the list is reported.
+                        DeviceInformation unknownDevice = UnknownDevices.Find(device => device.Id == deviceInfoUpdate.Id);
+                        if (unknownDevice != null)
+                        {
+                            unknownDevice.Update(deviceInfoUpdate);
+                            if (unknownDevice.Name != string.Empty)
+                            {
+                                UnknownDevices.Remove(unknownDevice);
+                                KnownDevices.Add(unknownDevice);
+                            }
+                        }
+
                         DeviceListChangedEventArgs args = new DeviceListChangedEventArgs();
 
                         foreach (DeviceInformation device in this.KnownDevices)

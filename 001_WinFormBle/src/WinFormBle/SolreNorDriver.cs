@@ -264,9 +264,12 @@ namespace WinFormBle
 
         private static void ClearData()
         {
-            PPGValues.Clear();
-            RRPackets.Clear();
-            batteryLevel = -1;
+            lock (lockObject)
+            {
+                PPGValues.Clear();
+                RRPackets.Clear();
+                batteryLevel = -1;
+            }
         }
 
         #endregion
@@ -438,18 +441,30 @@ namespace WinFormBle
         public async Task<bool> FindAndConnectSensor()
         {
             bool result = false;
-            KnownSensors.Clear();
+            lock (this)
+            {
+                KnownSensors.Clear();
+            }
             this.DeviceScan.StartBleDeviceWatcher();
 
+            // Stopped first so a window still running from an earlier search starts over.
+            scanTimer.Stop();
             scanTimer.Start();
             IsLookingForSensor = true;
             driverState = DriverState.Scanning;
 
             while(IsLookingForSensor)
             {
-                if (KnownSensors.Count() > 0)
+                // Read under the lock that the list rebuilds take.
+                SensorViewModel sensor;
+                lock (this)
                 {
-                    SelectedSensor = KnownSensors.ElementAt(0);
+                    sensor = KnownSensors.FirstOrDefault();
+                }
+
+                if (sensor != null)
+                {
+                    SelectedSensor = sensor;
                     result = await SensorStart(SelectedSensor.DeviceId, SelectedSensor.DeviceName);
 
                     IsLookingForSensor = false;

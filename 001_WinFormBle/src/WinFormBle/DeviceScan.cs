@@ -168,7 +168,7 @@ namespace WinFormBle
         {
             lock (this)
             {
-                Console.WriteLine(string.Format("Removed {0}{1}", deviceInfoUpdate.Id, ""));
+                Console.WriteLine("Removed {0}", deviceInfoUpdate.Id);
 
                 if (sender == this.deviceWatcher)
                 {

@@ -33,19 +33,14 @@ namespace WinFormBle
             Int32 ipoles = poles / 4;  // to keep paramter count the same as in chebyshev version
             Poles = poles;
 
-            double
-                sampleRate = samplerate,
-                freqHighPass = cutoff,
-                freqLowPass = cutoffLower;
-
             double phi;
             // phi is the ratio of the cosines at the band sum and difference, here
             // cos(π·8.3/300)/cos(π·7.7/300); only d2 takes its square.
-            phi = (Math.Cos(Math.PI * (freqHighPass + freqLowPass) / sampleRate) / Math.Cos(Math.PI * (freqHighPass - freqLowPass) / sampleRate));
+            phi = (Math.Cos(Math.PI * (cutoff + cutoffLower) / samplerate) / Math.Cos(Math.PI * (cutoff - cutoffLower) / samplerate));
 
             // betaTan is tan(π·(8 − 0.3)/300), about 0.081, so beta is about 0.0065.
             double
-                betaTan = (Math.Tan(Math.PI * (freqHighPass - freqLowPass) / sampleRate));
+                betaTan = (Math.Tan(Math.PI * (cutoff - cutoffLower) / samplerate));
             double beta = betaTan * betaTan;
 
             A = new double[ipoles];

@@ -5,7 +5,7 @@ namespace WinFormBle
 {
     public class SensorViewModel
     {
-        // Device name
+        // Device id
         private string _deviceId = "";
         public string DeviceId
         {
